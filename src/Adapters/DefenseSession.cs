@@ -222,7 +222,7 @@ internal sealed class DefenseSession{
             _wasInLayout=_game.IsInLayout();
             // Feature off, or no layout: nothing for that page to hold.
             if(!_isLayoutBarEnabled||!_wasInLayout)return null;
-            return LayoutBar.View(active:true,edit:true,_game.Locate(),_read,GameLanguage.IsChinese());
+            return LayoutBar.View(isEnabled:true,isInLayout:true,_game.Locate(),_read,GameLanguage.IsChinese());
         }catch(Exception ex){
             if(!_hasReportedLayoutFailure)_log($"reading the defenses for the Layout bar failed (reported once): {ex}");
             _hasReportedLayoutFailure=true;

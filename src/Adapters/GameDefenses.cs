@@ -296,6 +296,25 @@ internal sealed class GameDefenses : IDefenseGame
         });
     }
 
+    /// <summary>
+    /// Whether the game's Layout screen, where installs are planned, is open; a failure reads as
+    /// not.
+    /// </summary>
+    public bool IsInLayout()
+    {
+        try { return GameSingleton.Existing<BattleLogicWorld>()?._InstallPlanManager?.IsPlanning == true; }
+        catch (Exception ex) { ReportOnce("layout check", ex); return false; }
+    }
+
+    /// <summary>
+    /// With nothing queued the line starts at once; otherwise the role either adds it behind the
+    /// player's queued actions or puts it in their place.
+    /// </summary>
+    private static QueueOnStart ReadQueueOnStart(LeadingRole role, ActionManager actions) =>
+        actions.GetQueueCount(role.InstanceId) == 0 ? QueueOnStart.StartsAtOnce
+        : role.AppendsActionCache ? QueueOnStart.AppendsBehindPlayerActions
+        : QueueOnStart.ReplacesPlayerActions;
+
     private bool IsInstalling(InstallPlanManager plans)
     {
         try { return plans?.IsInstallInProgress() ?? false; }

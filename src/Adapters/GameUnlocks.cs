@@ -31,6 +31,22 @@ namespace DefenseManager.Adapters
         /// Replacing the settings also zeroes _nextCheckAt, the earliest time for the next check.
         /// </summary>
         public void Use(UnlockSettings settings) { _settings = settings; _nextCheckAt = 0; }
+
+        /// <summary>
+        /// Every CheckSeconds on the manager's clock, matches the unlocks of an eligible story run to
+        /// the settings. Each line is logged once per run of the game, and a new world is a new run.
+        /// </summary>
+        public void Update()
+        {
+            var now = Clock.Now();
+            if (now < _nextCheckAt) return;
+            _nextCheckAt = now + CheckSeconds;
+            var game = GameUnlocks.StoryRun();
+            if (game == null) return;
+            if (game.World != _world) { _world = game.World; _logged.Clear(); }
+            foreach (var line in DayOneUnlocks.Run(game, _settings))
+                if (_logged.Add(line)) _log("unlocks: " + line);
+        }
     }
 
     internal sealed class GameUnlocks : IUnlockGame

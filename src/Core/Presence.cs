@@ -33,13 +33,13 @@ public static class Presence
         ShowsButton(where) ? DefenseView.Bar(read(), isChinese) : null;
 
     /// <summary>
-    /// Only Home counts. Away and Defenses both give false, and any other value throws instead of
-    /// quietly hiding the panel.
+    /// Only HomeBase counts. Expedition and NoGame both give false, and any other value throws
+    /// instead of quietly hiding the panel.
     /// </summary>
     private static bool IsAtDefenses(Where where) => where switch
     {
-        Where.Home => true,
-        Where.Away or Where.Defenses => false,
+        Where.HomeBase => true,
+        Where.Expedition or Where.NoGame => false,
         _ => throw new ArgumentOutOfRangeException(nameof(where), where, "unknown place"),
     };
 }

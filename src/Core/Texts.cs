@@ -24,7 +24,7 @@ public static class Texts
     /// Joins sentences with the spacing the language reads with: a space
     /// between English sentences, none between Chinese ones.
     /// </summary>
-    public static string Sentences(bool isChinese, IEnumerable<string> sentences) => string.Join(isChinese ? "" : " ", sentences);
+    public static string Sentences(bool isChinese, params IEnumerable<string> sentences) => string.Join(isChinese ? "" : " ", sentences);
 
     /// <summary>
     /// Every phrase below, counted forms and page phrases included, each once.

@@ -1,0 +1,12 @@
+/*
+ * Names how loading one save's power settings ended.
+ */
+namespace DefenseManager.Core;
+
+public enum SettingsLoad
+{
+    NoSave,
+    AlreadyRead,
+    Unreadable,
+    Read,
+}
