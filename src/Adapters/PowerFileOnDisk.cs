@@ -11,7 +11,8 @@ internal sealed class PowerFileOnDisk(string path, Action<string> log) : IPowerF
 {
     public string? Read()
     {
-        try { return File.Exists(path) ? File.ReadAllText(path) : ""; }
+        try { return File.ReadAllText(path); }
+        catch (FileNotFoundException) { return ""; }
         catch (Exception ex) { log($"reading the power settings in {path} failed: {ex.Message}"); return null; }
     }
 

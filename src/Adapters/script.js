@@ -51,12 +51,14 @@
   const modeWord = (name) => w(MODES[name] || name);
   const num = (v) => String(Math.round(parseFloat(v) * 100) / 100);
 
-  // An icon from the web root, or the first letter of the name in a box; px sizes it.
+  // An icon from the web root, or the first letter of the name in a box; px sizes it. A path that
+  // failed once is drawn as the letter from then on, since a redrawn image may not fail again.
+  const broken = new Set();
   function icon(src, name, cls, px) {
     const l = esc((Array.from(String(name || "").trim())[0] || "?").toUpperCase());
     const size = px ? ' style="width:' + px + "px;height:" + px + 'px"' : "";
     cls = "sld-ic" + (cls ? " " + cls : "");
-    return src
+    return src && !broken.has(src)
       ? '<img class="' + cls + '"' + size + ' src="' + esc(src) + '" alt="" data-l="' + l + '">'
       : '<span class="' + cls + ' sld-lt"' + size + ">" + l + "</span>";
   }
@@ -109,7 +111,7 @@
 .sld-right{flex:0 0 320px;background:rgba(255,255,255,.04);border:1px solid #3d3a31;border-radius:4px;padding:10px}
 .sld-yr{display:flex;gap:4px;margin-bottom:4px;align-items:center}
 .sld-rn{font:inherit;width:26px;flex:none;text-align:center;background:none;border:0;color:#d8b25a;cursor:pointer;padding:0}
-.sld-rn.sld-cur{color:#fff;text-decoration:underline}
+.sld-rn.sld-cur{color:#fff;text-decoration:underline;outline:0}
 .sld-house{position:relative;height:34px;background:#5b4a36;border:1px solid #8a6e4c;border-radius:3px;color:#f2e0c0;font-size:11px;text-align:center;padding-top:2px}
 .sld-wm{position:absolute;bottom:-1px;transform:translateX(-50%);padding:0 3px;font-size:10px;border-radius:2px 2px 0 0;white-space:nowrap}
 .sld-door{background:#8a5a2a;border:1px solid #c08a4a}
@@ -147,6 +149,7 @@
 .sld-dh{display:flex;gap:10px;align-items:center;margin-bottom:8px}
 .sld-meter{height:6px;background:#3a372f;border-radius:3px;overflow:hidden;margin:4px 0 8px}
 .sld-meter i{display:block;height:100%;border:0}
+.sld-meter .sld-broken{background:#d9534f}.sld-meter .sld-damaged{background:#e8a33d}.sld-meter .sld-intact{background:#6fbf5a}
 .sld-sec{border-top:1px solid #3d3a31;margin-top:10px;padding-top:8px}
 .sld-body>.sld-sec:first-child{border:0;margin-top:0;padding-top:0}
 .sld-dot{display:inline-block;width:9px;height:9px;border-radius:5px;background:#666;margin-right:5px}
@@ -168,7 +171,7 @@
   const root = doc.createElement("div");
   root.id = "sld-root";
   root.innerHTML =
-    '<button class="sld-hud" data-send="toggle|" hidden></button><div class="sld-barx" hidden></div>' +
+    '<button class="sld-hud" data-send="toggle" hidden></button><div class="sld-barx" hidden></div>' +
     '<div class="sld-panel" hidden><div class="sld-inner"></div></div><div class="sld-toast" hidden></div>';
   (doc.body || doc.documentElement).appendChild(root);
   const [hud, bar, panel, toast] = root.children;
@@ -187,9 +190,9 @@
   // Repair all and Clear all broken, as on both the Layout bar and the Yard tab.
   function workButtons(b, withList) {
     const lock = b.locked;
-    return btn(w("repairAll", b.repairAll || 0), 'data-send="repairall|"', lock || !b.repairAll) +
-      btn(w("clearAll", b.clearAll || 0), 'data-send="clearbroken|"', lock || !b.clearAll) +
-      (withList ? btn(w("defenseList"), 'data-send="toggle|"') : "") +
+    return btn(w("repairAll", b.repairAll || 0), 'data-send="repairall"', lock || !b.repairAll) +
+      btn(w("clearAll", b.clearAll || 0), 'data-send="clearbroken"', lock || !b.clearAll) +
+      (withList ? btn(w("defenseList"), 'data-send="toggle"') : "") +
       (lock ? '<span class="sld-lock">' + esc(lock) + "</span>" : "");
   }
 
@@ -200,16 +203,16 @@
     let lost = false;
     for (let d of view.defenses || []) {
       if (typeof d === "string") d = S.rows[d] || ((lost = true), null);
-      if (!d || d.id === undefined || kept[d.id]) continue;
+      if (!d || d.id === undefined || d.id === null || kept[d.id]) continue;
       kept[d.id] = d;
       list.push(d);
     }
     S.rows = kept;
     S.view = Object.assign({}, view, { defenses: list, materials: view.materials || [], packages: view.packages || [] });
-    if (lost) send("resend|");
+    if (lost) send("resend");
   }
 
-  const find = (id) => S.view.defenses.find((d) => d.id === id);
+  const find = (id) => S.view.defenses.find((d) => String(d.id) === id);
 
   // ---- panel ---------------------------------------------------------------------------------
   // A redraw waits while a slider or list has focus, so a refresh does not pull it from the hand.
@@ -230,7 +233,7 @@
     const hint = key ? t("keyClose", key) : t("escClose");
     return '<div class="sld-head"><div class="sld-grow"><div class="sld-title">' + t("title") + "</div>" +
       '<div class="sld-sub">' + esc(line) + '</div></div><div class="sld-muted sld-small">' + hint + "</div>" +
-      '<button class="sld-x" data-send="close|" title="' + hint + '">\u00d7</button></div>';
+      '<button class="sld-x" data-send="close" title="' + hint + '">\u00d7</button></div>';
   }
 
   function tabs() {
@@ -488,6 +491,7 @@
   root.addEventListener("error", (e) => {
     const img = e.target;
     if (!img || img.tagName !== "IMG" || !img.parentNode) return;
+    broken.add(img.getAttribute("src"));
     const box = doc.createElement("span");
     box.className = img.className + " sld-lt";
     box.style.cssText = img.style.cssText;
@@ -532,5 +536,5 @@
     dispose: () => clearTimeout(S.timer)
   };
 
-  send("ready|");
+  send("ready");
 })();

@@ -85,8 +85,7 @@ namespace StandIns
         public static void Frame(int gameSeconds)
         {
             Game._GameTimeManager.TotalSeconds += gameSeconds;
-            if (Game._TowerWaveManager.aliveZombieIds.Count > 0 && TowerCombatManager.RollDodge(ZombieType))
-                Console.WriteLine("game: a crawler dodged a device");
+            if (Game._TowerWaveManager.aliveZombieIds.Count > 0) TowerCombatManager.RollDodge(ZombieType);
             BaseSingleton<HotKeyManager>.Instance.Update();
             if (Input.GetKeyDown(KeyCode.Mouse0) && !BaseSingleton<WebUILayer>.Instance.ValidateRaycast())
                 Console.WriteLine("game: click went to the world");
