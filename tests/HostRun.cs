@@ -13,7 +13,13 @@ internal sealed class HostRun
 {
     private static readonly string Root = FindRoot();
 
-    private HostRun(string folder, string output) { Folder = folder; Output = output; }
+    private HostRun(string folder, string output)
+    {
+        Folder = folder;
+        Output = output;
+        Scripts = File.ReadAllLines(Path.Combine(folder, "web", "record.js"))
+            .Select(line => JsonSerializer.Deserialize<string>(line["__replay(".Length..^2])!).ToArray();
+    }
 
     /// <summary>The run folder: BepInEx's root, config and log are under it.</summary>
     public string Folder { get; }
@@ -55,17 +61,16 @@ internal sealed class HostRun
         return new HostRun(folder, output + errors.Result);
     }
 
-    public static HostRun Start(params string[] commands) => Start(World(), NewFolder(), commands);
+    public static HostRun StartOnSample(params string[] commands) => Start(World(), NewFolder(), commands);
 
     /// <summary>The lines that contain the text, in order.</summary>
     public string[] Lines(string text) => Output.Split('\n').Where(line => line.Contains(text)).ToArray();
 
-    /// <summary>Every script the mod ran in the web UI, whole, from the page record.</summary>
-    public string[] Scripts => File.ReadAllLines(Path.Combine(Folder, "web", "record.js"))
-        .Select(line => JsonSerializer.Deserialize<string>(line["__replay(".Length..^2])!).ToArray();
+    /// <summary>Every script the mod ran in the web UI, whole, from the page record of this run.</summary>
+    public string[] Scripts { get; }
 
-    /// <summary>The last status toast the page was sent.</summary>
-    public string LastStatus => Lines("page: status(").Last();
+    /// <summary>The status toasts the page was sent, in order.</summary>
+    public string[] Statuses => Lines("status(\"");
 
     private static string FindRoot()
     {

@@ -1,5 +1,4 @@
 using DefenseManager.Core;
-using Xunit;
 using static DefenseManager.Tests.Core.Make;
 
 namespace DefenseManager.Tests.Core;
@@ -179,8 +178,7 @@ public class DefenseRunTests
 
         Assert.Equal(expected, DefenseRun.Install(game, "A2", 5));
         Assert.Equal(1, game.BankAsks);
-        Assert.Equal(bag > 0 ? 1 : 0, game.Installs.Count(install => install == (bag, "A2")));
-        Assert.Equal(bag > 0 ? 1 : 0, game.Installs.Count);
+        Assert.Equal(bag > 0 ? new[] { (bag, "A2") } : [], game.Installs);
     }
 
     [Fact]
