@@ -69,6 +69,9 @@ internal sealed class HostRun
     /// <summary>Every script the mod ran in the web UI, whole, from the page record of this run.</summary>
     public string[] Scripts { get; }
 
+    /// <summary>The last line that show printed for a defense.</summary>
+    public string Defense(long id) => Output.Split('\n').Last(line => line.StartsWith($"defense {id} ", StringComparison.Ordinal));
+
     /// <summary>The status toasts the page was sent, in order.</summary>
     public string[] Statuses => Lines("status(\"");
 

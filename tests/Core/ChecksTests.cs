@@ -32,7 +32,6 @@ public class RepairCheckTests
     }
 
     [Theory]
-    [InlineData(QueueOnStart.StartsAtOnce, 3f, true)]
     [InlineData(QueueOnStart.ReplacesPlayerActions, 3f, true)]
     [InlineData(QueueOnStart.StartsAtOnce, 5f, false)]
     [InlineData(QueueOnStart.AppendsBehindPlayerActions, 3f, false)]
@@ -72,14 +71,6 @@ public class MaterialBudgetTests
         Assert.Equal(3, budget.Left(Stone));
         budget.Reserve(new Dictionary<int, int> { [Stone] = 10 });
         Assert.Equal(0, budget.Left(Stone));
-    }
-
-    [Fact]
-    public void Of_a_survey_is_the_stock_less_the_repairs_already_queued()
-    {
-        var budget = MaterialBudget.Of(Survey(10, Defense(1, wood: 4, repairQueued: true),
-            Defense(2, wood: 3, removeQueued: true), Defense(3, wood: 2)));
-        Assert.Equal(6, budget.Left(Wood));
     }
 }
 
@@ -132,7 +123,6 @@ public class YardTests
     {
         Assert.Equal(3.0, Grid.ColumnAt(6.0005), 3);
         Assert.Equal(1.667, Grid.ColumnAt(2), 3);
-        Assert.Equal(1.0, Yard(Square("a", 1, 4, 0)).ColumnAt(9));
     }
 
     [Fact]

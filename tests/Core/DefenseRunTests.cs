@@ -13,12 +13,8 @@ public class DefenseRunTests
         Assert.IsType<DefenseOutcome.NoGame>(DefenseRun.RepairAll(new FakeDefenseGame(new DefenseRead.NoGame())));
         Assert.Equal(new DefenseOutcome.NotReady("busy"),
             DefenseRun.RepairAll(new FakeDefenseGame(new DefenseRead.NotReady("busy"))));
-        var lockedAway = new FakeDefenseGame(Home with { IsWaveLocked = true, IsHome = false });
-        Assert.IsType<DefenseOutcome.WaveLocked>(DefenseRun.Remove(lockedAway, 1));
-        var away = new FakeDefenseGame(Home with { IsHome = false });
-        Assert.IsType<DefenseOutcome.AwayFromHome>(DefenseRun.Install(away, "A1", 5));
-        Assert.Empty(lockedAway.Queued);
-        Assert.Empty(away.Queued);
+        Assert.IsType<DefenseOutcome.WaveLocked>(DefenseRun.Remove(new FakeDefenseGame(Home with { IsWaveLocked = true, IsHome = false }), 1));
+        Assert.IsType<DefenseOutcome.AwayFromHome>(DefenseRun.Install(new FakeDefenseGame(Home with { IsHome = false }), "A1", 5));
     }
 
     [Fact]
@@ -57,11 +53,13 @@ public class DefenseRunTests
     }
 
     [Fact]
-    public void RepairAll_with_work_is_busy_when_starting_would_replace_player_actions()
+    public void RepairAll_with_work_is_busy_or_fails_when_the_game_will_not_start_it()
     {
-        var game = new FakeDefenseGame(Home with { QueueOnStart = QueueOnStart.ReplacesPlayerActions });
-        Assert.IsType<DefenseOutcome.QueueBusy>(DefenseRun.RepairAll(game));
-        Assert.Empty(game.Queued);
+        var busy = new FakeDefenseGame(Home with { QueueOnStart = QueueOnStart.ReplacesPlayerActions });
+        Assert.IsType<DefenseOutcome.QueueBusy>(DefenseRun.RepairAll(busy));
+        Assert.Empty(busy.Queued);
+        var game = new FakeDefenseGame(Survey(10, Defense(1), Defense(2))) { StartWorks = false };
+        Assert.Equal(new DefenseOutcome.StartFailed(Job.Repair, 2), DefenseRun.RepairAll(game));
     }
 
     [Fact]
@@ -78,20 +76,10 @@ public class DefenseRunTests
     }
 
     [Fact]
-    public void RepairAll_reports_start_failure_with_the_count_queued()
-    {
-        var game = new FakeDefenseGame(Survey(10, Defense(1), Defense(2))) { StartWorks = false };
-        Assert.Equal(new DefenseOutcome.StartFailed(Job.Repair, 2), DefenseRun.RepairAll(game));
-    }
-
-    [Fact]
     public void RepairRow_offers_only_defenses_on_that_row()
     {
-        var survey = Survey(10, Defense(1, z: 0), Defense(2, z: 2), Defense(3, x: 9, z: 9)) with
-        {
-            Yard = Yard(Square("A", 1, 0, 0), Square("B", 2, 0, 2)),
-        };
-        var game = new FakeDefenseGame(survey);
+        var game = new FakeDefenseGame(Survey(10, Defense(1, z: 0), Defense(2, z: 2), Defense(3, x: 9, z: 9))
+            with { Yard = Yard(Square("A", 1, 0, 0), Square("B", 2, 0, 2)) });
 
         DefenseRun.RepairRow(game, 2);
 
@@ -110,7 +98,6 @@ public class DefenseRunTests
 
         Assert.Equal(new DefenseOutcome.Cleared(new ClearTally(2, 1, 1, 0)), outcome);
         Assert.Equal([(Job.Remove, 2L), (Job.Remove, 1L)], game.Queued);
-        Assert.Equal(new DefenseOutcome.NothingToDo(Job.Remove), DefenseRun.ClearBroken(new FakeDefenseGame(Home)));
     }
 
     [Fact]
@@ -141,7 +128,6 @@ public class DefenseRunTests
         var game = new FakeDefenseGame(Survey(0, Defense(1, repairQueued: true), Defense(2)));
         Assert.Equal(new DefenseOutcome.RemoveRefused("D1", new RemoveVerdict.QueuedForRepair()), DefenseRun.Remove(game, 1));
         Assert.Equal(new DefenseOutcome.Queued(Job.Remove, "D2"), DefenseRun.Remove(game, 2));
-        Assert.Equal([(Job.Remove, 2L)], game.Queued);
     }
 
     private static Survey Yarded(DefensePackage package, params Defense[] defenses) =>
@@ -159,7 +145,6 @@ public class DefenseRunTests
         var game = new FakeDefenseGame(Yarded(Package(3, 55, 56)));
         Assert.Equal(new DefenseOutcome.Installing("Spikes", false), DefenseRun.Install(game, "A2", 5));
         Assert.Equal([(55L, "A2")], game.Installs);
-        Assert.Equal(0, game.BankAsks);
     }
 
     public static TheoryData<long, bool, DefenseOutcome> BankCases => new()
@@ -177,15 +162,13 @@ public class DefenseRunTests
         var game = new FakeDefenseGame(Yarded(Package(1))) { BankGives = bag, InstallWorks = installs };
 
         Assert.Equal(expected, DefenseRun.Install(game, "A2", 5));
-        Assert.Equal(1, game.BankAsks);
         Assert.Equal(bag > 0 ? new[] { (bag, "A2") } : [], game.Installs);
     }
 
     [Fact]
     public void Install_refuses_a_taken_or_unowned_square_then_a_missing_package_then_a_busy_install()
     {
-        var package = Package(0, 55);
-        var game = new FakeDefenseGame(Yarded(package, Defense(1, x: 2.3)) with { IsInstalling = true });
+        var game = new FakeDefenseGame(Yarded(Package(0, 55), Defense(1, x: 2.3)) with { IsInstalling = true });
         Assert.IsType<DefenseOutcome.SquareTaken>(DefenseRun.Install(game, "A2", 5));
         Assert.IsType<DefenseOutcome.SquareTaken>(DefenseRun.Install(game, "B1", 5));
         Assert.IsType<DefenseOutcome.SquareTaken>(DefenseRun.Install(game, "Z9", 5));

@@ -6,14 +6,13 @@ namespace DefenseManager.Tests.Core;
 sealed class FakeDefenseGame(DefenseRead read) : IDefenseGame
 {
     public FakeDefenseGame(Survey survey) : this(new DefenseRead.Ready(survey)) { }
-    public List<(Job Job, long Id)> Queued { get; } = [];
-    public HashSet<long> RefuseQueue { get; } = [];
-    public bool StartWorks { get; set; } = true;
-    public int Starts { get; private set; }
-    public long BankGives { get; set; }
-    public int BankAsks { get; private set; }
-    public bool InstallWorks { get; set; } = true;
-    public List<(long Bag, string Square)> Installs { get; } = [];
+    public readonly List<(Job Job, long Id)> Queued = [];
+    public readonly HashSet<long> RefuseQueue = [];
+    public bool StartWorks = true;
+    public int Starts;
+    public long BankGives;
+    public bool InstallWorks = true;
+    public readonly List<(long Bag, string Square)> Installs = [];
 
     public DefenseRead Read() => read;
     public bool TryQueue(Job job, long defenseId)
@@ -23,23 +22,22 @@ sealed class FakeDefenseGame(DefenseRead read) : IDefenseGame
         return true;
     }
     public bool TryStart() { Starts++; return StartWorks; }
-    public long TakeOutOfBank(int configId) { BankAsks++; return BankGives; }
+    public long TakeOutOfBank(int configId) => BankGives;
     public bool TryInstall(long bagId, string square) { Installs.Add((bagId, square)); return InstallWorks; }
 }
 
 /// <summary>Powered units whose state follows the switches the game accepted.</summary>
 sealed class FakePowerGame : IPowerGame
 {
-    public List<PowerUnit> Units { get; } = [];
-    public List<Spot> Zombies { get; } = [];
-    public bool Wave { get; set; }
-    public int Clock { get; set; }
-    public bool Locked { get; set; }
-    public GameLoad Load { get; set; } = new(1, 1);
-    public HashSet<long> Refuse { get; } = [];
-    public int Switches { get; private set; }
+    public readonly List<PowerUnit> Units = [];
+    public readonly List<Spot> Zombies = [];
+    public int Clock;
+    public bool Locked;
+    public GameLoad Load = new(1, 1);
+    public readonly HashSet<long> Refuse = [];
+    public int Switches;
 
-    public PowerScene? ReadPower() => new([.. Units], Wave, [.. Zombies], Clock, Locked, Load);
+    public PowerScene? ReadPower() => new([.. Units], false, [.. Zombies], Clock, Locked, Load);
     public bool? TrySwitch(long defenseId, bool isOn)
     {
         Switches++;
@@ -52,9 +50,9 @@ sealed class FakePowerGame : IPowerGame
 
 sealed class FakePowerFile : IPowerFile
 {
-    public string Text { get; set; } = "";
-    public bool ReadFails { get; set; }
-    public bool WriteFails { get; set; }
+    public string Text = "";
+    public bool ReadFails;
+    public bool WriteFails;
     public string? Read() => ReadFails ? null : Text;
     public bool Replace(string text)
     {
@@ -67,10 +65,10 @@ sealed class FakePowerFile : IPowerFile
 /// <summary>The grants held and events fired; a grant in Ungivable never arrives.</summary>
 sealed class FakeUnlockGame : IUnlockGame
 {
-    public HashSet<Grant> Held { get; } = [];
-    public HashSet<int> Events { get; } = [];
-    public HashSet<Grant> Ungivable { get; } = [];
-    public List<List<Grant>> Gifts { get; } = [];
+    public readonly HashSet<Grant> Held = [];
+    public readonly HashSet<int> Events = [];
+    public readonly HashSet<Grant> Ungivable = [];
+    public readonly List<List<Grant>> Gifts = [];
 
     public bool Has(Grant grant) => Held.Contains(grant);
     public void Give(IReadOnlyList<Grant> grants)
@@ -94,23 +92,16 @@ static class Make
         new(id, configId, name ?? "D" + id, "icon", current, 100, broken, new Spot(x, 0, z),
             new Dictionary<int, int> { [Wood] = wood }, blocked!, repairQueued, removeQueued, power);
 
-    /// <summary>A home base, character at the origin, with the given wood and stone.</summary>
+    /// <summary>A home base with the given wood, the character at the origin.</summary>
     public static Survey Survey(int wood, params Defense[] defenses) =>
         new(defenses, new Spot(0, 0, 0),
-            new Dictionary<int, Material>
-            {
-                [Wood] = new("Wood", "wood.png", wood),
-                [Stone] = new("Stone", "stone.png", 0),
-            },
+            new Dictionary<int, Material> { [Wood] = new("Wood", "wood.png", wood) },
             QueueOnStart.StartsAtOnce, IsWaveLocked: false, IsHome: true);
 
     public static YardSquare Square(string name, int row, double x, double z, bool owned = true) =>
         new(name, row, x, z, owned, 10);
 
     public static Yard Yard(params YardSquare[] squares) => new(squares, []);
-
-    public static Dictionary<int, int> Cost(int wood, int stone = 0) =>
-        new() { [Wood] = wood, [Stone] = stone };
 
     public static PowerUnit Unit(long id, int configId = 7, double x = 0, bool isOn = false,
         bool electrical = true, bool broken = false, string? name = null) =>

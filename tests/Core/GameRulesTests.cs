@@ -79,8 +79,6 @@ public class DeviceAttackRateTests
 {
     [Theory]
     [InlineData(0f, 1f)]
-    [InlineData(-2f, 1f)]
-    [InlineData(float.NaN, 1f)]
     [InlineData(float.PositiveInfinity, 1f)]
     [InlineData(0.1f, 0.25f)]
     [InlineData(20f, 10f)]

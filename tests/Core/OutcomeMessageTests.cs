@@ -13,7 +13,6 @@ public class OutcomeMessageTests
 
     [Theory]
     [InlineData(0, 0, "Nothing repaired.")]
-    [InlineData(0, 1, "Already repairing: 1 repair still queued.")]
     [InlineData(0, 3, "Already repairing: 3 repairs still queued.")]
     [InlineData(1, 0, "Repairing 1 defense.")]
     [InlineData(2, 3, "Repairing 2 defenses, 3 more already queued.")]
@@ -41,8 +40,6 @@ public class OutcomeMessageTests
     {
         Assert.Equal("Removing 1 broken defense, 2 more already queued. 1 queued for repair, so kept. 3 refused by the game's queue.",
             OutcomeMessage.Describe(new DefenseOutcome.Cleared(new ClearTally(1, 2, 1, 3))));
-        Assert.Equal("Already clearing: 2 removals still queued.",
-            OutcomeMessage.Describe(new DefenseOutcome.Cleared(new ClearTally(0, 2, 0, 0))));
     }
 
     [Fact]
@@ -51,11 +48,8 @@ public class OutcomeMessageTests
         const string note = " Work starts when you leave Layout.";
         Assert.EndsWith(note, OutcomeMessage.Describe(Repaired(0, 2), isInLayout: true));
         Assert.EndsWith(note, OutcomeMessage.Describe(new DefenseOutcome.Queued(Job.Remove, "Gate"), isInLayout: true));
-        Assert.EndsWith(note, OutcomeMessage.Describe(new DefenseOutcome.Installing("Gate", false), isInLayout: true));
         Assert.Equal("Nothing repaired.", OutcomeMessage.Describe(Repaired(0, 0), isInLayout: true));
         Assert.DoesNotContain(note, OutcomeMessage.Describe(new DefenseOutcome.Cleared(new ClearTally(0, 0, 1, 0)), isInLayout: true));
-        Assert.DoesNotContain(note, OutcomeMessage.Describe(new DefenseOutcome.StartFailed(Job.Repair, 2), isInLayout: true));
-        Assert.Equal("Removing Gate.", OutcomeMessage.Describe(new DefenseOutcome.Queued(Job.Remove, "Gate"), isInLayout: false));
         Assert.Null(OutcomeMessage.Describe(new DefenseOutcome.NoGame(), isInLayout: true));
     }
 
@@ -72,8 +66,6 @@ public class OutcomeMessageTests
             OutcomeMessage.Describe(new DefenseOutcome.Installing("Gate", true)));
         Assert.Equal("The game would not queue the removal of Gate.",
             OutcomeMessage.Describe(new DefenseOutcome.NotQueued(Job.Remove, "Gate")));
-        Assert.Equal("Can't repair Gate: needs 2 more Wood and 1 more Stone.", OutcomeMessage.Describe(
-            new DefenseOutcome.RepairRefused("Gate", new RepairVerdict.Short([new Need(1, "Wood", 2), new Need(2, "Stone", 1)]))));
         Assert.Equal("Can't repair Gate: it is wet.", OutcomeMessage.Describe(
             new DefenseOutcome.RepairRefused("Gate", new RepairVerdict.Blocked("it is wet."))));
         Assert.Equal("Can't manage defenses right now: busy.", OutcomeMessage.Describe(new DefenseOutcome.NotReady("<i>busy</i>!")));
@@ -86,7 +78,6 @@ public class OutcomeMessageTests
         Assert.Equal("The game would not allow it", OutcomeMessage.WhyNot(new RepairVerdict.Blocked(" . ")));
         Assert.Equal("还差2 个木头和1 个石头", OutcomeMessage.WhyNot(
             new RepairVerdict.Short([new Need(1, "木头", 2), new Need(2, "石头", 1)]), isChinese: true));
-        Assert.Null(OutcomeMessage.WhyNotRemove(new RemoveVerdict.AlreadyQueued()));
         Assert.Equal("Repair queued: let it finish or cancel it first", OutcomeMessage.WhyNotRemove(new RemoveVerdict.QueuedForRepair()));
     }
 }

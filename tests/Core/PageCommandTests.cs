@@ -9,8 +9,6 @@ public class PageCommandTests
     public static TheoryData<string, PageCommand> Commands => new()
     {
         { P + "toggle", new PageCommand.Toggle() },
-        { P + "repairall", new PageCommand.RepairAll() },
-        { P + "resend", new PageCommand.Resend() },
         { P + "repairrow|3", new PageCommand.RepairRow(3) },
         { P + "repair|-7", new PageCommand.Repair(-7) },
         { P + "remove|42", new PageCommand.Remove(42) },

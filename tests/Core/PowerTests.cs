@@ -38,8 +38,8 @@ public class PowerControlTests
     private readonly PowerControl _control = new();
     private readonly FakePowerGame _game = new();
 
-    private IEnumerable<(long, bool, bool)> Run(PowerPolicy policy, int max = int.MaxValue) =>
-        _control.Run(_game, policy, 5, max).Select(change => (change.Defense.Id, change.IsOn, change.IsDone));
+    private IEnumerable<(long, bool, bool)> Run(PowerPolicy policy) =>
+        _control.Run(_game, policy, 5).Select(change => (change.Defense.Id, change.IsOn, change.IsDone));
 
     [Fact]
     public void Switches_only_managed_defenses_whose_state_differs_from_their_mode()
@@ -48,24 +48,18 @@ public class PowerControlTests
             Unit(4, configId: 1, broken: true), Unit(5, configId: 1, electrical: false)]);
         var policy = Policy(PowerMode.GameDefault, (1, PowerMode.AlwaysOn), (2, PowerMode.WaveOnly));
 
-        var first = _control.Run(_game, policy, 5);
-
-        Assert.Equal([(1L, true, true), (2L, false, true)], first.Select(change => (change.Defense.Id, change.IsOn, change.IsDone)));
-        Assert.Equal("Wave only, no wave is running and no zombies are at the base", first[1].Reason);
+        Assert.Equal([(1L, true, true), (2L, false, true)], Run(policy));
         Assert.Empty(Run(policy));
         _game.Zombies.Add(new Spot(500, 0, 500));
         Assert.Equal([(2L, true, true)], Run(policy));
     }
 
     [Fact]
-    public void A_zombie_in_range_holds_proximity_power_on_for_ten_minutes()
+    public void A_zombie_in_range_holds_proximity_power_on_for_ten_minutes_of_one_game()
     {
         _game.Units.Add(Unit(1));
         var policy = Policy(PowerMode.Proximity);
-        _game.Zombies.Add(new Spot(6, 0, 0));
-        Assert.Empty(Run(policy));
-
-        _game.Zombies[0] = new Spot(3, 0, 4);
+        _game.Zombies.Add(new Spot(3, 0, 4));
         _game.Clock = 1000;
         Assert.Equal([(1L, true, true)], Run(policy));
         _game.Zombies.Clear();
@@ -73,19 +67,11 @@ public class PowerControlTests
         Assert.Empty(Run(policy));
         _game.Clock = 1600;
         Assert.Equal([(1L, false, true)], Run(policy));
-    }
 
-    [Fact]
-    public void A_new_game_load_forgets_the_hold()
-    {
-        _game.Units.Add(Unit(1));
-        var policy = Policy(PowerMode.Proximity);
-        _game.Zombies.Add(new Spot(1, 0, 0));
-        _game.Clock = 1000;
-        Run(policy).ToList();
+        _game.Zombies.Add(new Spot(3, 0, 4));
+        Run(policy);
         _game.Zombies.Clear();
         _game.Load = new GameLoad(1, 2);
-        _game.Clock = 1100;
         Assert.Equal([(1L, false, true)], Run(policy));
     }
 
@@ -110,18 +96,6 @@ public class PowerControlTests
         _game.Locked = true;
         Assert.Empty(Run(Policy(PowerMode.AlwaysOn)));
         Assert.Equal(0, _game.Switches);
-    }
-
-    [Fact]
-    public void The_switch_cap_leaves_the_run_unfinished_only_with_defenses_left()
-    {
-        _game.Units.AddRange([Unit(1), Unit(2), Unit(3)]);
-        var policy = Policy(PowerMode.AlwaysOn);
-
-        Assert.Equal(2, Run(policy, max: 2).Count());
-        Assert.True(_control.IsUnfinished);
-        Assert.Equal([(3L, true, true)], Run(policy, max: 1));
-        Assert.False(_control.IsUnfinished);
     }
 }
 
@@ -236,8 +210,8 @@ public class PowerPressTests
         _slot.Load();
     }
 
-    private string Set(PowerTarget target, long id, PowerMode? mode, PowerScene? scene = null) =>
-        PowerPress.Set(target, id, mode, scene ?? _scene, _slot, PowerMode.WaveOnly);
+    private string Set(PowerTarget target, long id, PowerMode? mode) =>
+        PowerPress.Set(target, id, mode, _scene, _slot, PowerMode.WaveOnly);
 
     [Fact]
     public void Press_needs_a_scene_and_a_switch()

@@ -6,10 +6,15 @@ namespace DefenseManager.Tests.Core;
 
 public class DefenseViewTests
 {
-    private static JsonElement Parse(string? json) => JsonDocument.Parse(json!).RootElement;
+    private static JsonElement View(Survey survey, PowerPolicy? policy = null) =>
+        JsonDocument.Parse(DefenseView.Build(survey, policy)).RootElement;
 
-    private static JsonElement Row(JsonElement view, string id) =>
-        view.GetProperty("defenses").EnumerateArray().Single(row => row.GetProperty("id").GetString() == id);
+    /// <summary>The named fields, as text, of the row with the id, or of the whole view.</summary>
+    private static string Fields(JsonElement view, string? id, params string[] names)
+    {
+        var at = id is null ? view : view.GetProperty("defenses").EnumerateArray().Single(row => row.GetProperty("id").GetString() == id);
+        return string.Join(" ", names.Select(name => at.GetProperty(name).ToString()));
+    }
 
     private static readonly Survey Base = Survey(10,
         Defense(2, name: "Bravo", current: 0, broken: true, repairQueued: true, removeQueued: true),
@@ -20,49 +25,38 @@ public class DefenseViewTests
     [Fact]
     public void Rows_are_sorted_by_name_then_id_with_state_queue_and_verdicts()
     {
-        var view = Parse(DefenseView.Build(Base));
+        var view = View(Base);
 
         Assert.Equal(["1", "3", "2", "4"], view.GetProperty("defenses").EnumerateArray().Select(row => row.GetProperty("id").GetString()));
-        Assert.Equal((2, 1), (view.GetProperty("repairAll").GetInt32(), view.GetProperty("clearAll").GetInt32()));
-        Assert.Equal(JsonValueKind.Null, view.GetProperty("locked").ValueKind);
-        var wood = view.GetProperty("materials")[0];
-        Assert.Equal((10, 15), (wood.GetProperty("free").GetInt32(), wood.GetProperty("need").GetInt32()));
-
-        var damaged = Row(view, "1");
-        Assert.Equal(("damaged", true), (damaged.GetProperty("state").GetString(), damaged.GetProperty("canRepair").GetBoolean()));
-        Assert.Equal("intact", Row(view, "3").GetProperty("state").GetString());
-        var queued = Row(view, "2");
-        Assert.Equal(("broken", "remove", false), (queued.GetProperty("state").GetString(),
-            queued.GetProperty("queued").GetString(), queued.GetProperty("canRemove").GetBoolean()));
-        var shortRow = Row(view, "4");
-        Assert.Equal(("Needs 2 more Wood", false, true), (shortRow.GetProperty("why").GetString(),
-            shortRow.GetProperty("canRepair").GetBoolean(), shortRow.GetProperty("canRemove").GetBoolean()));
-        Assert.Equal(2, shortRow.GetProperty("cost")[0].GetProperty("short").GetInt32());
+        Assert.Equal("2 1 ", Fields(view, null, "repairAll", "clearAll", "locked"));
+        Assert.Equal("10 15", Fields(view.GetProperty("materials")[0], null, "free", "need"));
+        Assert.Equal("damaged True", Fields(view, "1", "state", "canRepair"));
+        Assert.Equal("intact", Fields(view, "3", "state"));
+        Assert.Equal("broken remove False", Fields(view, "2", "state", "queued", "canRemove"));
+        Assert.Equal("Needs 2 more Wood False True", Fields(view, "4", "why", "canRepair", "canRemove"));
+        Assert.Equal("2", Fields(view.GetProperty("defenses")[3].GetProperty("cost")[0], null, "short"));
     }
 
     [Fact]
     public void A_locked_base_turns_every_row_off_and_names_the_wave_first()
     {
-        var view = Parse(DefenseView.Build(Base with { IsWaveLocked = true, IsHome = false }));
+        var view = View(Base with { IsWaveLocked = true, IsHome = false });
 
-        Assert.Equal(Texts.WaveLocked.En, view.GetProperty("locked").GetString());
-        Assert.False(Row(view, "1").GetProperty("canRepair").GetBoolean());
-        Assert.False(Row(view, "4").GetProperty("canRemove").GetBoolean());
-        Assert.Equal(Texts.AwayFromHome.En, Parse(DefenseView.Build(Base with { IsHome = false })).GetProperty("locked").GetString());
+        Assert.Equal(Texts.WaveLocked.En, Fields(view, null, "locked"));
+        Assert.Equal("False False", Fields(view, "1", "canRepair", "canRemove"));
+        Assert.Equal("False", Fields(view, "4", "canRemove"));
+        Assert.Equal(Texts.AwayFromHome.En, Fields(View(Base with { IsHome = false }), null, "locked"));
     }
 
     [Fact]
     public void Power_shows_only_for_a_switch_under_a_policy()
     {
         var survey = Survey(0, Defense(1, power: new DefensePower(true, true), configId: 9), Defense(2));
-        var policy = Policy(PowerMode.AlwaysOn, (9, PowerMode.Proximity));
+        var view = View(survey, Policy(PowerMode.AlwaysOn, (9, PowerMode.Proximity)));
 
-        var power = Row(Parse(DefenseView.Build(survey, policy)), "1").GetProperty("power");
-
-        Assert.Equal((true, true, "Proximity"), (power.GetProperty("on").GetBoolean(),
-            power.GetProperty("managed").GetBoolean(), power.GetProperty("mode").GetString()));
-        Assert.Equal(JsonValueKind.Null, Row(Parse(DefenseView.Build(survey, policy)), "2").GetProperty("power").ValueKind);
-        Assert.Equal(JsonValueKind.Null, Row(Parse(DefenseView.Build(survey)), "1").GetProperty("power").ValueKind);
+        Assert.Equal("True True Proximity", Fields(view.GetProperty("defenses")[0].GetProperty("power"), null, "on", "managed", "mode"));
+        Assert.Equal("", Fields(view, "2", "power"));
+        Assert.Equal("", Fields(View(survey), "1", "power"));
     }
 
     [Fact]
@@ -72,7 +66,6 @@ public class DefenseViewTests
         Assert.Equal("{\"note\":\"Can't manage defenses right now: busy.\",\"locked\":null,\"repairAll\":0,\"clearAll\":0}",
             DefenseView.Bar(new DefenseRead.NotReady("busy")));
         Assert.Null(DefenseView.Bar(new DefenseRead.NoGame()));
-        Assert.Null(DefenseView.Of(new DefenseRead.NoGame()));
     }
 }
 

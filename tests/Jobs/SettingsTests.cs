@@ -85,9 +85,9 @@ public sealed class SettingsTests
         var first = HostRun.Start(world, folder, "post set|attackrate|2", "frames 2", "show");
         var second = HostRun.Start(world, folder, "show");
 
-        Assert.EndsWith("intervals 2/2/5", first.Lines("defense 9004 ")[0]);
+        Assert.EndsWith("intervals 2/2/5", first.Defense(9004));
         Assert.Single(second.Lines("device attack rate x2"));
-        Assert.EndsWith("intervals 1/1/2.5", second.Lines("defense 9004 ")[0]);
+        Assert.EndsWith("intervals 1/1/2.5", second.Defense(9004));
     }
 
     [Fact]
