@@ -94,11 +94,17 @@ namespace BepInEx.Configuration
         public override string ToDescriptionString() => "# Acceptable values: " + string.Join(", ", acceptableValues);
     }
 
-    public sealed class ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
+    public sealed class ConfigDescription
     {
-        public string Description { get; } = description;
-        public AcceptableValueBase AcceptableValues { get; } = acceptableValues;
-        public object[] Tags { get; } = tags;
+        /// <summary>The tags are for config manager mods; nothing here reads them.</summary>
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
+        {
+            Description = description;
+            AcceptableValues = acceptableValues;
+        }
+
+        public string Description { get; }
+        public AcceptableValueBase AcceptableValues { get; }
     }
 
     public abstract class ConfigEntryBase

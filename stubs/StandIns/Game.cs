@@ -27,7 +27,7 @@ namespace GameCore.HotUpdate
         internal static void Use(T instance) => _instance = instance;
     }
 
-    public enum AttrName { Health = 1, Hunger = 2, Stamina = 3 }
+    public enum AttrName { Stamina = 3 }
 
     public enum WorldStateType { Editor, Normal, MOON_COLLAPSE }
 

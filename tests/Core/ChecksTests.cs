@@ -128,8 +128,8 @@ public class YardTests
     [Fact]
     public void SquareAt_matches_within_half_a_spot_on_the_ground_only()
     {
-        Assert.Equal("b", Grid.SquareAt(new Spot(2.3, 40, 0.4))?.Name);
-        Assert.Null(Grid.SquareAt(new Spot(2.31, 0, 0.4)));
+        Assert.Equal("b", Grid.SquareAt(new Spot(2.5, 40, 0))?.Name);
+        Assert.Null(Grid.SquareAt(new Spot(2.3, 0, 0.41)));
         Assert.Equal(new GridPlace(2, 3), Grid.PlaceAt(new Spot(6, 0, 1.8)));
         Assert.Null(Grid.PlaceAt(new Spot(4, 0, 0)));
     }

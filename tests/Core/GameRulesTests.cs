@@ -7,7 +7,8 @@ public class DayOneUnlocksTests
     private static readonly UnlockSettings DoorsOn = new(true, false, false);
     private readonly FakeUnlockGame _game = new();
 
-    private bool HasMarkers => _game.Held.Any(grant => grant is Grant.Tag tag && tag.Name.StartsWith(Grant.MarkerPrefix));
+    // Asserted by key: a Grant's ToString never returns (its Marker is printed, which has a Marker...).
+    private IEnumerable<string> Held => _game.Held.Select(grant => grant.Key).Order(StringComparer.Ordinal);
 
     [Fact]
     public void Gives_with_markers_and_takes_back_only_what_it_gave()
@@ -16,13 +17,13 @@ public class DayOneUnlocksTests
         _game.Held.Add(fromGame);
 
         Assert.Equal(["gave Tag_UpgradeDoorAdv", "gave Recipe_100", "gave Recipe_110"], DayOneUnlocks.Run(_game, DoorsOn));
-        Assert.Contains(new Grant.Recipe(100).Marker, _game.Held);
-        Assert.DoesNotContain(fromGame.Marker, _game.Held);
+        Assert.True(_game.Has(new Grant.Recipe(100).Marker));
+        Assert.False(_game.Has(fromGame.Marker));
         Assert.Empty(DayOneUnlocks.Run(_game, DoorsOn));
 
         Assert.Equal(["took back Tag_UpgradeDoorAdv", "took back Recipe_100", "took back Recipe_110"],
             DayOneUnlocks.Run(_game, UnlockSettings.None));
-        Assert.Equal([fromGame], _game.Held);
+        Assert.Equal(["Tag_FixDoorAdv"], Held);
     }
 
     [Fact]
@@ -31,7 +32,7 @@ public class DayOneUnlocksTests
         DayOneUnlocks.Run(_game, new UnlockSettings(true, true, false));
         var lines = DayOneUnlocks.Run(_game, new UnlockSettings(false, true, false));
         Assert.DoesNotContain("took back Recipe_110", lines);
-        Assert.Contains(new Grant.Recipe(110), _game.Held);
+        Assert.True(_game.Has(new Grant.Recipe(110)));
     }
 
     [Fact]
@@ -44,8 +45,7 @@ public class DayOneUnlocksTests
         Assert.Equal(["kept Tag_FixDoorAdv: the game gave it too", "took back Tag_UpgradeDoorAdv",
             "kept Recipe_100: the game gave it too", "kept Recipe_110: the game gave it too"],
             DayOneUnlocks.Run(_game, UnlockSettings.None));
-        Assert.False(HasMarkers);
-        Assert.Contains(new Grant.Recipe(110), _game.Held);
+        Assert.Equal(["Recipe_100", "Recipe_110", "Tag_FixDoorAdv", "Tag_WorkDeskBook"], Held);
     }
 
     [Fact]
@@ -56,8 +56,8 @@ public class DayOneUnlocksTests
 
         Assert.Equal(["could not give Tag_UpgradeDoorAdv2", "gave Craft_313", "gave Recipe_313"],
             DayOneUnlocks.Run(_game, fortifications));
-        Assert.Equal([new Grant.CraftUnlock(313)], _game.Gifts[0]);
-        Assert.DoesNotContain(new Grant.Tag("UpgradeDoorAdv2").Marker, _game.Held);
+        Assert.Equal(["Craft_313"], _game.Gifts[0].Select(grant => grant.Key));
+        Assert.False(_game.Has(new Grant.Tag("UpgradeDoorAdv2").Marker));
 
         _game.Ungivable.Clear();
         Assert.Equal(["gave Tag_UpgradeDoorAdv2"], DayOneUnlocks.Run(_game, fortifications));

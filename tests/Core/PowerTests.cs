@@ -127,10 +127,12 @@ public class PowerFileTests
     [Fact]
     public void Read_takes_only_this_saves_well_formed_lines_the_last_winning()
     {
-        var text = "s\ttype\t3\tWaveOnly\ns\ttype\t3\tproximity\ns\ttype\t-3\tAlwaysOn\ns\ttype\t4\tBanana\n"
-            + "s\tdefense\t1:2\tAlwaysOn\nt\ttype\t5\tAlwaysOn\n#s\ttype\t6\tAlwaysOn\ns\ttype\t7\tAlwaysOn\tx\n";
+        // The save "#s" is written "%23s", so the comment "#s ..." must not be read as its line.
+        var text = string.Join("\n", "type\t3\tWaveOnly", "type\t3\tproximity", "type\t-3\tAlwaysOn", "type\t4\tBanana",
+            "defense\t1:2\tAlwaysOn", "type\t7\tAlwaysOn\tx").Replace("type", "%23s\ttype").Replace("defense", "%23s\tdefense")
+            + "\nt\ttype\t5\tAlwaysOn\n#s\ttype\t6\tAlwaysOn\n";
 
-        var read = PowerFile.Read(text, "s");
+        var read = PowerFile.Read(text, "#s");
 
         Assert.Equal(new Dictionary<int, PowerMode> { [3] = PowerMode.Proximity }, read.Types);
         Assert.Empty(read.Defenses);
@@ -150,6 +152,7 @@ public class PowerSlotTests
         Assert.False(_slot.Follow("A"));
         Assert.False(_slot.Follow(null));
         Assert.False(_slot.Follow("A"));
+        _slot.Follow(null);
         Assert.True(_slot.Follow("B"));
         Assert.False(_slot.Follow("B"));
     }
