@@ -285,23 +285,16 @@ namespace GameCore.HotUpdate.Battle.Logic
 
     public sealed class ConditionSetManager
     {
-        /// <summary>Whether the set's conditions hold; its attribute rules only when asked for.</summary>
+        /// <summary>Whether the set's conditions hold; attribute rules are left to the caller here.</summary>
         public bool CheckConditionSet(int setId, long targetId, bool checkAttributes) =>
-            CheckFurnitureFuncCondition(setId, targetId).Item1 && (!checkAttributes || AttributesHold(setId));
+            CheckFurnitureFuncCondition(setId, targetId).Item1;
 
+        /// <summary>Whether the player holds the tag the set needs, and the reason's text key when not.</summary>
         public (bool, string) CheckFurnitureFuncCondition(int setId, long targetId)
         {
             var set = BaseSingleton<ConfigManager>.Instance._Config_ConditionSet_Dict.GetValueOrDefault(setId);
             var held = set?.NeedTag == null || BaseSingleton<BattleLogicWorld>.Instance._TagManager.HasTag(set.NeedTag);
             return (held, held ? "" : set.Tips);
-        }
-
-        private static bool AttributesHold(int setId)
-        {
-            var set = BaseSingleton<ConfigManager>.Instance._Config_ConditionSet_Dict[setId];
-            var world = BaseSingleton<BattleLogicWorld>.Instance;
-            var attributes = AgentTools.GetAgentComponent<AttributeComponent>(world._AgentManager.Leader);
-            return set.AttriKey.Zip(set.Number).All(rule => attributes.GetTotalValue_Float((AttrName)rule.First) >= rule.Second);
         }
     }
 
@@ -462,15 +455,13 @@ namespace GameCore.HotUpdate.ReduxUI
     {
         public bool IsLoaded;
         public string RecordPath;
-        /// <summary>Whether the pointer is over the page's own controls.</summary>
-        public bool IsPointerOverPage;
 
         /// <summary>Raised with each script run in the page.</summary>
         public event Action<string> Ran;
 
-        /// <summary>Whether the web UI takes this click rather than the world under it.</summary>
+        /// <summary>Whether the web UI takes this click rather than the world; the game's own page has no control there.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool ValidateRaycast() => IsPointerOverPage;
+        public bool ValidateRaycast() => false;
 
         /// <summary>The entry for every message the page posts; the game's own are handled here.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
