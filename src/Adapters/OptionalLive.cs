@@ -1,7 +1,7 @@
 /*
  * Applies a setting at once and again each time one of its config entries takes a new value, from
- * the panel or from anywhere else. The entries' values are sampled on each change and compared with
- * the sample last applied, so a value that did not change is not applied again.
+ * the panel or from anywhere else. An entry raises SettingChanged only when its value changed, so
+ * a value that did not change is not applied again.
  */
 using BepInEx.Configuration;
 
@@ -14,19 +14,7 @@ internal static class OptionalLive
     /// </summary>
     public static void Watch(Action apply, params ConfigEntryBase[] entries)
     {
-        var applied = Sample(entries);
         apply();
-        foreach (var entry in entries)
-        {
-            entry.SettingChanged += (_, _) =>
-            {
-                var now = Sample(entries);
-                if (now.SequenceEqual(applied)) return;
-                applied = now;
-                apply();
-            };
-        }
+        foreach (var entry in entries) entry.SettingChanged += (_, _) => apply();
     }
-
-    private static object[] Sample(ConfigEntryBase[] entries) => entries.Select(entry => entry.BoxedValue).ToArray();
 }

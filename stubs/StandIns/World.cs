@@ -28,9 +28,6 @@ namespace StandIns
         /// <summary>Config ids of the packages in Package Bank, one entry per package.</summary>
         public static List<int> Bank { get; } = new();
 
-        /// <summary>Whether the world file gives Package Bank at all.</summary>
-        public static bool HasBank { get; private set; }
-
         private static BattleLogicWorld Game => BaseSingleton<BattleLogicWorld>.Instance;
         private static ConfigManager Config => BaseSingleton<ConfigManager>.Instance;
 
@@ -69,9 +66,8 @@ namespace StandIns
             foreach (var d in Items(w, "defenses")) AddDefense(d);
             _packageSpots = Int(w, "packageSpots");
             foreach (var type in Items(w, "yardPackages")) PlaceBag(type.GetInt32());
-            HasBank = w.TryGetProperty("bank", out var bank);
             Bank.Clear();
-            if (HasBank) Bank.AddRange(bank.EnumerateArray().Select(type => type.GetInt32()));
+            Bank.AddRange(Items(w, "bank").Select(type => type.GetInt32()));
             foreach (var z in Items(w, "zombies")) ZombieComes(Float(z, "x"), Float(z, "z"));
             // The devices start once the save has loaded.
             foreach (var device in game._AgentManager.Agents.Values.Select(AgentTools.GetAgentComponent<TowerDeviceComponent>))
