@@ -17,7 +17,7 @@ public sealed class SettingsTests
                      "PanelKey = None", "LayoutControls = True", "DefaultMode = WaveOnly", "ProximityRange = 15",
                      "CrawlerDodgeChance = 0.25", "ArmoredCrawlerDodgeChance = 0.25", "DeviceAttackRate = 1",
                      "AllowDuringWaves = False", "DoorUpgradesFromDayOne = False", "WindowUpgradesFromDayOne = False",
-                     "FortificationsFromDayOne = False",
+                     "FortificationsFromDayOne = False", "PanelSize = 1",
                  })
             Assert.Contains(setting, config);
         Assert.Contains("## How close, in meters, a living zombie must come", config);
