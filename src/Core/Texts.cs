@@ -45,7 +45,7 @@ public static class Texts
             ShortfallNamed, AndMore, CantRepairCount, CantRepairCountWhy, AlreadyQueuedRepair, QueuedForRemoval,
             NeedsNoRepair, CantRepairWhy, CantRepair, CantRepairShort, AlreadyQueuedRemoval, QueuedForRepair, NotAllowed,
             Needs, RepairQueuedFirst, NeedItem, OutOfStamina, UnnamedItem, NoWorld, ReadFailed, NoRepair, CostUnreadable,
-            CheckFailed, Failed, NoSave, Unreadable, NoGame, NoSwitch, NotSaved,
+            CheckFailed, Source, Failed, NoSave, Unreadable, NoGame, NoSwitch, NotSaved,
             DefenseSet, DefenseFollowsType, TypeSet, TypeFollowsGlobal, AlwaysOn, WaveOnly, Proximity, GameDefault, Saved, SavedAtRestart,
         ];
 
