@@ -142,11 +142,11 @@ internal sealed class DefenseSession{
         switch(command){
             case PageCommand.Toggle:    Toggle();                                                                                 break;
             case PageCommand.Close:     Close();                                                                                  break;
-            case PageCommand.RepairAll: Press("repair all",   ()=>DefenseManager.Core.DefenseRun.RepairAll(_game));  break;
+            case PageCommand.RepairAll: Press("repair all",   ()=>RepairAll(_game));  break;
             case PageCommand.RepairRow r: Press($"repair row {r.Row}", ()=>RepairRow(_game,r.Row));                                            break;
-            case PageCommand.ClearBroken: Press("clear all broken",   ()=>DefenseManager.Core.DefenseRun.ClearBroken(_game)); break;
+            case PageCommand.ClearBroken: Press("clear all broken",   ()=>ClearBroken(_game)); break;
             case PageCommand.Repair r:  Press($"repair {r.DefenseId}", ()=>Repair(_game,r.DefenseId));                           break;
-            case PageCommand.Remove r:  Press($"remove {r.DefenseId}", ()=>DefenseManager.Core.DefenseRun.Remove(_game,r.DefenseId));                 break;
+            case PageCommand.Remove r:  Press($"remove {r.DefenseId}", ()=>Remove(_game,r.DefenseId));                 break;
             case PageCommand.Install i: Press($"install {i.ConfigId} on {i.Square}", ()=>Install(_game,i.Square,i.ConfigId));   break;
             case PageCommand.Power p:   PressPower(PowerTarget.Defense,p.DefenseId,p.Mode);                        break;
             case PageCommand.PowerType p:PressPower(PowerTarget.Type,p.DefenseId,p.Mode);                          break;
@@ -333,7 +333,7 @@ internal sealed class DefenseSession{
     {
         string? message;
         try
-        {DefenseManager.Core.DefenseOutcome result=press();message=Describe(result,_game.IsInLayout(),GameLanguage.IsChinese());_log($"{name}: {result} -> {message??"(no message)"}");}
+        {var result=press();message=Describe(result,_game.IsInLayout(),GameLanguage.IsChinese());_log($"{name}: {result} -> {message??"(no message)"}");}
         catch(Exception ex){
             message=FailedStatus;
             _log($"{name} failed: {ex}");

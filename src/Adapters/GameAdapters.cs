@@ -35,7 +35,7 @@ namespace DefenseManager.Adapters
         private readonly Action<string> _log;
         private readonly Func<IReadOnlyList<Spot>> _readZombies;
         private readonly Func<bool> _hasZombies;
-        private GameCore.HotUpdate.Battle.Logic.AgentManager _agents;
+        private AgentManager _agents;
         private TowerWaveManager _waves;
         private readonly HashSet<string> _reportedFailures = new HashSet<string>();
         private readonly RowCache<TableKey, string> _names = new RowCache<TableKey, string>();
@@ -102,7 +102,7 @@ namespace DefenseManager.Adapters
             return new GameLoad(world.Pointer.ToInt64(), save != null ? save.Pointer.ToInt64() : 0);
         }
 
-        private List<PowerUnit> ReadUnits(GameCore.HotUpdate.Battle.Logic.AgentManager agents, ConfigManager config, PowerManager power)
+        private List<PowerUnit> ReadUnits(AgentManager agents, ConfigManager config, PowerManager power)
         {
             var furniture = agents.GetHomeFurnituresBySlotType(10);
             var result = new List<PowerUnit>();

@@ -370,7 +370,7 @@ internal sealed class GameDefenses : IDefenseGame
     /// <summary>
     /// Null when the furniture table is missing or has no row for the id.
     /// </summary>
-    internal static GameCore.HotUpdate.Config_Furniture FurnitureRow(ConfigManager config, int configId) =>
+    internal static Config_Furniture FurnitureRow(ConfigManager config, int configId) =>
         config._Config_Furniture_Dict is { } rows && rows.TryGetValue(configId, out Config_Furniture row) ? row : null;
 
     /// <summary>

@@ -7,6 +7,8 @@
  * unknown case, so a new outcome must be added to Describe, LeavesWorkQueued and LineFor together.
  */
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace DefenseManager.Core;
@@ -188,7 +190,7 @@ public static class OutcomeMessage
     /// </summary>
     private static string Describe(RepairTally tally, bool isChinese)
     {
-        var parts = new System.Collections.Generic.List<string>
+        var parts = new List<string>
         {
             RepairHeadline(tally.Queued, tally.AlreadyQueued, isChinese)
         };
@@ -197,9 +199,9 @@ public static class OutcomeMessage
         // All blocked squares share the single BlockedReason in one sentence.
         if (tally.Blocked > 0)     parts.Add(BlockedLine(tally.Blocked, tally.BlockedReason, isChinese));
         if (tally.BeingRemoved > 0)
-            parts.Add(Texts.BeingRemoved.Say(isChinese, new object[] { tally.BeingRemoved }));
+            parts.Add(Texts.BeingRemoved.Say(isChinese, tally.BeingRemoved));
         if (tally.Refused > 0)
-            parts.Add(Texts.RefusedByQueue.Say(isChinese, new object[] { tally.Refused }));
+            parts.Add(Texts.RefusedByQueue.Say(isChinese, tally.Refused));
         // A tally that is zero everywhere yields the NothingRepaired headline alone.
         return Texts.Sentences(isChinese, parts);
     }
@@ -210,14 +212,14 @@ public static class OutcomeMessage
     /// </summary>
     private static string Describe(ClearTally tally, bool isChinese)
     {
-        var parts = new System.Collections.Generic.List<string>
+        var parts = new List<string>
         {
             ClearHeadline(tally.Queued, tally.AlreadyQueued, isChinese)
         };
         if (tally.BeingRepaired > 0)
-            parts.Add(Texts.BeingRepaired.Say(isChinese, new object[] { tally.BeingRepaired }));
+            parts.Add(Texts.BeingRepaired.Say(isChinese, tally.BeingRepaired));
         if (tally.Refused > 0)
-            parts.Add(Texts.RefusedByQueue.Say(isChinese, new object[] { tally.Refused }));
+            parts.Add(Texts.RefusedByQueue.Say(isChinese, tally.Refused));
         return Texts.Sentences(isChinese, parts);
     }
 
@@ -250,24 +252,24 @@ public static class OutcomeMessage
     /// <summary>
     /// Names at most NamedShortfalls squares, each with what it lacks, and counts the rest.
     /// </summary>
-    private static string ShortfallLine(System.Collections.Generic.IReadOnlyList<Shortfall> shortfalls,
+    private static string ShortfallLine(IReadOnlyList<Shortfall> shortfalls,
         bool isChinese)
     {
         // Take keeps the first items in list order, so the caller's order decides which squares
         // are named.
-        var named = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(
-            System.Linq.Enumerable.Take(shortfalls, NamedShortfalls),
-            shortfall => Texts.ShortfallNamed.Say(isChinese,
-                shortfall.Name, Needs(shortfall.Missing, isChinese))));
+        var named = shortfalls.Take(NamedShortfalls)
+            .Select(shortfall => Texts.ShortfallNamed.Say(isChinese,
+                shortfall.Name, Needs(shortfall.Missing, isChinese)))
+            .ToList();
         // With 5 shortfalls, more is 2 and an AndMore sentence is appended. With 2, more is -1 and
         // nothing is added.
         var more = shortfalls.Count - NamedShortfalls;
-        if (more > 0) named.Add(Texts.AndMore.Say(isChinese, new object[] { more }));
+        if (more > 0) named.Add(Texts.AndMore.Say(isChinese, more));
 
         // The count given is the full list length, not the number named. In Chinese the named
         // items are separated by a full-width semicolon.
-        return Texts.ShortOfMaterials.Say(isChinese, new object[] {
-            shortfalls.Count, string.Join(isChinese ? "；" : "; ", named) });
+        return Texts.ShortOfMaterials.Say(isChinese,
+            shortfalls.Count, string.Join(isChinese ? "；" : "; ", named));
     }
 
     private static string BlockedLine(int count, string reason, bool isChinese)
@@ -276,8 +278,8 @@ public static class OutcomeMessage
         // the count-only sentence.
         var why = reason == null ? "" : Reason(reason);
         return why.Length > 0
-            ? Texts.CantRepairCountWhy.Say(isChinese, new object[] { count, why })
-            : Texts.CantRepairCount.Say(isChinese, new object[] { count });
+            ? Texts.CantRepairCountWhy.Say(isChinese, count, why)
+            : Texts.CantRepairCount.Say(isChinese, count);
     }
 
     // ---------------------------------------------------------------- one square
@@ -314,12 +316,12 @@ public static class OutcomeMessage
 
     // ---------------------------------------------------------------- words
 
-    private static string Needs(System.Collections.Generic.IReadOnlyList<Need> missing, bool isChinese)
+    private static string Needs(IReadOnlyList<Need> missing, bool isChinese)
     {
         // Each need becomes one phrase built from its missing amount and item name, kept in the
         // given order.
-        var needed = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(missing, need =>
-            Texts.NeedItem.Say(isChinese, new object[] { need.Missing, need.ItemName })));
+        var needed = missing.Select(need =>
+            Texts.NeedItem.Say(isChinese, need.Missing, need.ItemName)).ToList();
 
         // Write the strings once; the one function says them in either language.
         var comma = isChinese ? "、" : ", ";
@@ -329,7 +331,7 @@ public static class OutcomeMessage
         // c give "a, b and c" in English and "a、b和c" in Chinese. One need is returned as it is,
         // and an empty list gives an empty string.
         return needed.Count > 1
-            ? string.Join(comma, System.Linq.Enumerable.Take(needed, needed.Count - 1))
+            ? string.Join(comma, needed.Take(needed.Count - 1))
               + joiner + needed[^1]
             : string.Concat(needed);
     }
