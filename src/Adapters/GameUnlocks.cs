@@ -229,7 +229,7 @@ namespace DefenseManager.Adapters
             var nodes = config.customCache?.MapConfig?.BuildingNodeMap;
             var slots = config._Config_MapSlot_Dict;
             if (nodes == null || slots == null) return null;
-            var squares = new List<(string, int, double, double, string, int)>();
+            var squares = new List<(string Tag, int Row, double X, double Z, string Ring, int Cost)>();
             foreach (var slot in slots.Values)
             {
                 if (slot == null || slot.Type != SquareType || slot.Name == null) continue;
@@ -246,7 +246,7 @@ namespace DefenseManager.Adapters
             // The wall list is replaced only when squares were found, and holds just the door and
             // window whose slots are in the node map.
             _wall = opening;
-            _log($"yard grid: {squares.Count} squares in {squares.Select(square => square.Item2).Distinct().Count()} rows");
+            _log($"yard grid: {squares.Count} squares in {squares.Select(square => square.Row).Distinct().Count()} rows");
             return squares;
         }
 

@@ -19,7 +19,7 @@ namespace DefenseManager.Adapters
 
         private static Func<int[]> _banked;
         private static Func<int, long> _takeOut;
-        private static bool _isLooked;
+        private static bool _hasLooked;
         private static bool _hasFailed;
 
         public static int[] Banked(Action<string> log)
@@ -44,11 +44,11 @@ namespace DefenseManager.Adapters
 
         private static bool Find(Action<string> log)
         {
-            // The lookup result is cached, and _isLooked is set before trying. A failed lookup is
+            // The lookup result is cached, and _hasLooked is set before trying. A failed lookup is
             // therefore never retried, and only assemblies loaded by the first call are ever
             // searched.
-            if (_isLooked) return _banked != null && _takeOut != null;
-            _isLooked = true;
+            if (_hasLooked) return _banked != null && _takeOut != null;
+            _hasLooked = true;
             try
             {
                 var api = AppDomain.CurrentDomain.GetAssemblies()

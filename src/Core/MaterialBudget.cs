@@ -25,13 +25,13 @@ namespace DefenseManager.Core
 
         public IReadOnlyDictionary<int, int> Missing(IReadOnlyDictionary<int, int> cost)
         {
-            var short_ = new SortedDictionary<int, int>();
+            var missing = new SortedDictionary<int, int>();
             foreach ((var item, var need) in cost)
             {
                 var shortBy = need - Left(item);
-                if (shortBy > 0) short_[item] = shortBy;
+                if (shortBy > 0) missing[item] = shortBy;
             }
-            return short_;
+            return missing;
         }
 
         public void Reserve(IReadOnlyDictionary<int, int> cost)

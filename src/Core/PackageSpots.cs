@@ -39,12 +39,12 @@ public static class PackageSpots
         Func<int, (string Name, string Spot)?> describe)
     {
         // Counted from ids, so an id seen twice counts twice.
-        var out_ = new Dictionary<int, List<long>>();
+        var inYard = new Dictionary<int, List<long>>();
         foreach (var (id, instance) in yard)
         {
             // A new id gets its list the first time it appears, and repeated yard entries for that
             // id all go into the same list.
-            if (!out_.TryGetValue(id, out var instances)) out_[id] = instances = new List<long>();
+            if (!inYard.TryGetValue(id, out var instances)) inYard[id] = instances = new List<long>();
             instances.Add(instance);
         }
 
@@ -54,7 +54,7 @@ public static class PackageSpots
 
         var packages = new List<DefensePackage>();
         // Takes ids from either source, each once, smallest first.
-        foreach (var id in out_.Keys.Concat(stored.Keys).Distinct().OrderBy(id => id))
+        foreach (var id in inYard.Keys.Concat(stored.Keys).Distinct().OrderBy(id => id))
         {
             // An id rejected by describe is left out entirely, even if it has instances or stock.
             if (describe(id) is not { } described) continue;
@@ -63,7 +63,7 @@ public static class PackageSpots
             // a stored count of 0.
             packages.Add(new DefensePackage(
                 id, name, spot,
-                out_.TryGetValue(id, out var instances) ? instances : new List<long>(),
+                inYard.TryGetValue(id, out var instances) ? instances : new List<long>(),
                 stored.GetValueOrDefault(id)));
         }
         return packages;

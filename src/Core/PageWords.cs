@@ -18,7 +18,7 @@ public static class PageWords
 
     private static string Statement(bool isChinese) =>
         "window.__sldefenseWords={" +
-        string.Join(",", Texts.Page.Select(word => JsText.Literal(word.Item1) + ":" +
-            JsText.Literal(word.Item2.Pick(isChinese)))) +
+        string.Join(",", Texts.Page.Select(word => JsText.Literal(word.Key) + ":" +
+            JsText.Literal(word.Phrase.Pick(isChinese)))) +
         "};";
 }

@@ -107,11 +107,11 @@ public sealed class PowerControl
         }
 
         var done = game.TrySwitch(unit.Id, wanted) == wanted;
-        var give = !done && _failing.Add(unit.Id);
+        var isFirstRefusal = !done && _failing.Add(unit.Id);
 
         if (done) _failing.Remove(unit.Id);
 
-        if (!done && !give) return null;
+        if (!done && !isFirstRefusal) return null;
 
         return new PowerSwitch(unit, wanted, PowerModes.Label(mode, false) + ", " + need.Reason, done);
     }

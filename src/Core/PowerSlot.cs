@@ -57,12 +57,10 @@ public sealed class PowerSlot(IPowerFile file)
         if (_save is not { } save)
             return SettingsEdit.NoSave;
 
-        string text;
         // The file is read again so lines written since the load, such as other saves' settings,
         // are kept.
-        if (!_isRead || file.Read() is not { } current)
+        if (!_isRead || file.Read() is not { } text)
             return SettingsEdit.Unreadable;
-        text = current;
 
         // Settings change before the write, so a failed Replace leaves memory ahead of the file.
         Settings = change(Settings);

@@ -286,7 +286,7 @@ public static class Texts
     /// <summary>
     /// Everything the page asks for, by the key script.js reads it through.
     /// </summary>
-    public static readonly IReadOnlyList<(string Key, Phrase One)> Page =
+    public static readonly IReadOnlyList<(string Key, Phrase Phrase)> Page =
     [
         ("broken", new Phrase("Broken", "损毁")),
         ("damaged", new Phrase("Damaged", "受损")),
