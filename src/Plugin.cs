@@ -98,7 +98,7 @@ public sealed class Plugin : BasePlugin
                 "to 100.\n" +
                 "设为 Proximity 的防御设施在活着的僵尸进入多少米范围内时开启。按地面水平距离计算，不计高度。" +
                 "默认 15，可设为 1 到 100。",
-                new AcceptableValueRange<float>(1f, 100f)));
+                new AcceptableValueRange<float>(SettingChange.RangeMin, SettingChange.RangeMax)));
         // Both dodge chances are clamped to 0 to 1. ApplyDodge reads the two entries through
         // config.Dodge, so they are always applied as a pair.
         var crawlerDodgeEntry = Config.Bind(
@@ -133,7 +133,7 @@ public sealed class Plugin : BasePlugin
                 "start.\n" +
                 "防御设施攻击的频率：2 为两倍频率，0.5 为一半，1 为游戏原速。用电的防御设施每次攻击都耗电，" +
                 "所以频率越高耗电越多。默认 1，可设为 0.25 到 10。下次启动游戏时生效。",
-                new AcceptableValueRange<float>(0.25f, 10f),
+                new AcceptableValueRange<float>(DeviceAttackRate.Slowest, DeviceAttackRate.Fastest),
                 "ModManager.Restart"));
         var waveWorkEntry = Config.Bind(
             "Combat",

@@ -1,9 +1,9 @@
 /*
  * Reads and switches powered defenses, lists live zombie positions, and gives null-returning
  * access to the game's singletons. GamePower gets the loaded battle through GameDefenses and
- * builds a PowerScene from the slot-10 furniture whose config row is electrical. It also keeps the
- * agent and wave managers of the most recent read, so the zombie readers handed out with that
- * scene query them later. GameSingleton, used throughout, returns null for a singleton that has
+ * builds a PowerScene from the defense-slot furniture whose config row is electrical. It also
+ * keeps the agent and wave managers of the most recent read, so the zombie readers handed out with
+ * that scene query them later. GameSingleton, used throughout, returns null for a singleton that has
  * not been created instead of touching it. Failures are logged once per kind of operation and turn
  * into null results.
  */
@@ -104,7 +104,7 @@ namespace DefenseManager.Adapters
 
         private List<PowerUnit> ReadUnits(AgentManager agents, ConfigManager config, PowerManager power)
         {
-            var furniture = agents.GetHomeFurnituresBySlotType(10);
+            var furniture = agents.GetHomeFurnituresBySlotType(GameDefenses.DefenseSlot);
             var result = new List<PowerUnit>();
             // Ties the name cache to the current config object and language, so names are cached
             // per config and language.
@@ -138,15 +138,15 @@ namespace DefenseManager.Adapters
         }
 
         /// <summary>
-        /// Checks the cache first. Otherwise only a slot-type-10 electrical row gets a name, and
-        /// the answer is passed through the cache's Add, including null for defenses that are not
-        /// switched, and returned.
+        /// Checks the cache first. Otherwise only an electrical row of the defense slot gets a name,
+        /// and the answer is passed through the cache's Add, including null for defenses that are
+        /// not switched, and returned.
         /// </summary>
         private string NameOfSwitched(ConfigManager config, int configId)
         {
             if (_names.TryGet(configId, out var name)) return name;
             var row = GameDefenses.FurnitureRow(config, configId);
-            var switched = row != null && row.SlotType == 10 && row.IsElectrical;
+            var switched = row != null && row.SlotType == GameDefenses.DefenseSlot && row.IsElectrical;
             return _names.Add(configId, switched ? GameDefenses.NameOf(config, row, configId) : null);
         }
 

@@ -53,7 +53,7 @@ public abstract record SettingChange
         "armoredcrawlerdodge" => TryNumber(value, out var armoredDodge)
             ? new ArmoredCrawlerDodge(Stepped(armoredDodge, DodgeStep, 0f, 1f))
             : null,
-        "attackrate" => TryNumber(value, out var rate) ? new AttackRate(Stepped(rate, RateStep, RateStep, 10f)) : null,
+        "attackrate" => TryNumber(value, out var rate) ? new AttackRate(Stepped(rate, RateStep, RateStep, DeviceAttackRate.Fastest)) : null,
 
         _ => null,
     };
