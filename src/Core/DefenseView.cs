@@ -89,7 +89,7 @@ public static class DefenseView
         return json.ToString();
     }
 
-    /// <summary>One kind that is on the yard — counts, not states: the state of the devices is what the station rows say.</summary>
+    /// <summary>One kind that is on the yard — counts, not states: the state of the devices is what the defense rows say.</summary>
     private static string PackageJson(DefensePackage package)
         => $"{{\"type\":{Num(package.ConfigId)},\"name\":{Str(package.Name)},\"icon\":{Str(package.Icon)}," +
            $"\"yard\":{Num(package.YardBags.Count)},\"bank\":{Num(package.Banked)}}}";
@@ -98,7 +98,7 @@ public static class DefenseView
         => $"{{\"name\":{Str(material.Name)},\"icon\":{Str(material.Icon)},\"free\":{Num(free)},\"need\":{Num(need)}}}";
 
     /// <summary>
-    /// One station row. <paramref name="isUnlocked"/> is the single outside condition: no station
+    /// One defense row. <paramref name="isUnlocked"/> is the single outside condition: no defense
     /// may be changed away from home or mid-wave, so it is folded into both flags here rather
     /// than left for every row check to remember.
     /// </summary>

@@ -109,7 +109,7 @@ public static class OutcomeMessage
     }
 
     /// <summary>
-    /// Why a square could not be repaired.
+    /// Why a defense could not be repaired.
     ///
     /// Null for <see cref="RepairVerdict.Allowed"/>, <see cref="RepairVerdict.Undamaged"/>,
     /// <see cref="RepairVerdict.AlreadyQueued"/> and <see cref="RepairVerdict.QueuedForRemoval"/>.
@@ -130,7 +130,7 @@ public static class OutcomeMessage
         };
 
     /// <summary>
-    /// Why a square could not be cleared. Only <see cref="RemoveVerdict.QueuedForRepair"/>
+    /// Why a defense could not be cleared. Only <see cref="RemoveVerdict.QueuedForRepair"/>
     /// is refused.
     ///
     /// Null when it was allowed.
@@ -194,9 +194,9 @@ public static class OutcomeMessage
         {
             RepairHeadline(tally.Queued, tally.AlreadyQueued, isChinese)
         };
-        // Only shortfalls carry per-square detail. The other groups are reported as bare counts.
+        // Only shortfalls carry per-defense detail. The other groups are reported as bare counts.
         if (tally.Short.Count > 0) parts.Add(ShortfallLine(tally.Short, isChinese));
-        // All blocked squares share the single BlockedReason in one sentence.
+        // All blocked defenses share the single BlockedReason in one sentence.
         if (tally.Blocked > 0)     parts.Add(BlockedLine(tally.Blocked, tally.BlockedReason, isChinese));
         if (tally.BeingRemoved > 0)
             parts.Add(Texts.BeingRemoved.Say(isChinese, tally.BeingRemoved));
@@ -250,12 +250,12 @@ public static class OutcomeMessage
         };
 
     /// <summary>
-    /// Names at most NamedShortfalls squares, each with what it lacks, and counts the rest.
+    /// Names at most NamedShortfalls defenses, each with what it lacks, and counts the rest.
     /// </summary>
     private static string ShortfallLine(IReadOnlyList<Shortfall> shortfalls,
         bool isChinese)
     {
-        // Take keeps the first items in list order, so the caller's order decides which squares
+        // Take keeps the first items in list order, so the caller's order decides which defenses
         // are named.
         var named = shortfalls.Take(NamedShortfalls)
             .Select(shortfall => Texts.ShortfallNamed.Say(isChinese,
@@ -282,7 +282,7 @@ public static class OutcomeMessage
             : Texts.CantRepairCount.Say(isChinese, count);
     }
 
-    // ---------------------------------------------------------------- one square
+    // ---------------------------------------------------------------- one defense
 
     private static string RepairRefusedMessage(string name, RepairVerdict verdict, bool isChinese) =>
         verdict switch

@@ -10,7 +10,7 @@ namespace DefenseManager.Core;
 
 public sealed record Need(int ItemId, string ItemName, int Missing);
 
-/// Whether a core's repair can be queued, and if not, why.
+/// Whether a defense's repair can be queued, and if not, why.
 public abstract record RepairVerdict
 {
     /// <summary>
@@ -25,10 +25,10 @@ public abstract record RepairVerdict
     /// Nothing is down. Not a refusal.
     public sealed record Undamaged : RepairVerdict;
 
-    /// The core is already on a repair queue. Not a refusal.
+    /// The defense is already on a repair queue. Not a refusal.
     public sealed record AlreadyQueued : RepairVerdict;
 
-    /// The core is on a removal queue - there is nothing to repair.
+    /// The defense is on a removal queue - there is nothing to repair.
     public sealed record QueuedForRemoval : RepairVerdict;
 
     /// The repair can't be started, for the given reason.
@@ -43,9 +43,9 @@ public static class RepairCheck
     /// Asks of the supplied budget rather than of the game.
     public static RepairVerdict Judge(Defense defense, MaterialBudget budget, Survey survey)
     {
-        // Order decides which verdict wins: a queued core reports AlreadyQueued or
+        // Order decides which verdict wins: a queued defense reports AlreadyQueued or
         // QueuedForRemoval even when undamaged, and block reasons are only checked on damaged
-        // cores.
+        // defenses.
         if (defense.IsRepairQueued)
             return new RepairVerdict.AlreadyQueued();
         if (defense.IsRemovalQueued)
