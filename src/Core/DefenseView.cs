@@ -112,7 +112,7 @@ public static class DefenseView
         var place = survey.Yard?.PlaceAt(defense.Position);
         return $"{{\"id\":{Str(defense.Id.ToString(CultureInfo.InvariantCulture))},\"type\":{Num(defense.ConfigId)}," +
                $"\"name\":{Str(defense.Name)},\"icon\":{Str(defense.Icon)}," +
-               $"\"row\":{(place is { } spot ? Num(spot.Row) : "null")},\"col\":{(place is { } spot2 ? Num(spot2.Column) : "null")}," +
+               $"\"row\":{(place?.Row is { } row ? Num(row) : "null")},\"col\":{(place?.Column is { } column ? Num(column) : "null")}," +
                $"\"cur\":{Num(defense.Current)},\"max\":{Num(defense.Max)}," +
                $"\"state\":{Str(State(defense))},\"queued\":{Str(Queued(defense))}," +
                $"\"cost\":[{string.Join(",", cost)}]," +
